@@ -10,6 +10,7 @@ using Gatekeeper.PoolScripts;
 using Gatekeeper.Utility.SceneHelper;
 using GKAPI.Difficulties;
 using GKAPI.Enemies;
+using GKAPI.Items;
 using RNGNeeds;
 using UnityEngine;
 
@@ -154,6 +155,21 @@ namespace RiftVariety
             AddRiftstormDifficulty();
             AddSingularityDifficulty();
             AddPackHuntDifficulty();
+
+            AddItem<VoidTriadItemController>("Void Triad");
+            AddItem<MonocleItemController>("Monocle");
+            AddItem<GreavesItemController>("Greaves");
+            AddItem<AegisItemController>("Aegis");
+            AddItem<FangItemController>("Fang");
+            AddItem<RiftCoreItemController>("Rift Core");
+            AddItem<StormTriadItemController>("Storm Triad");
+            AddItem<TideTriadItemController>("Tide Triad");
+        }
+
+        private static void AddItem<TController>(string name) where TController : CustomItemController
+        {
+            var item = ItemAPI.Instance.AddItem(name);
+            ItemAPI.Instance.AddItemController<TController>(item.GetItemID);
         }
 
         private void AddChaosDifficulty()
