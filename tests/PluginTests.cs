@@ -83,6 +83,7 @@ public class PluginTests
 
     private static LanguageSourceData Source(params string[] languages)
     {
+        _ = Host.Plugin;
         var source = new LanguageSourceData();
         source.mLanguages.AddRange(languages.Select(name => new LanguageData(name)));
         LocalizationManager.Sources.Clear();
