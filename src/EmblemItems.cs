@@ -1,7 +1,6 @@
 using BepInEx.Logging;
 using GKAPI.Items;
 using Gatekeeper.CameraScripts.HUD.SkillPanelStuff;
-using Gatekeeper.Char_Scripts.General.CharData;
 using Gatekeeper.Enemy.Base;
 using Gatekeeper.General.Events.Characters;
 using Gatekeeper.General.Events.Enemies;
@@ -41,7 +40,6 @@ public class VoidTriadItemController : CustomItemController
     {
         _surgeActive = false;
 
-        CharData charData = this.charData;
         if (charData == null)
             return;
 
@@ -65,7 +63,6 @@ public class VoidTriadItemController : CustomItemController
         if (eventData.SkillType != SkillType.Skill3)
             return;
 
-        CharData charData = this.charData;
         if (charData == null)
             return;
 
@@ -144,7 +141,6 @@ public class MonocleItemController : CustomItemController
         if (!eventData.WasEnemyAtFullHealth)
             return;
 
-        CharData charData = this.charData;
         if (charData == null)
             return;
 
@@ -220,7 +216,6 @@ public class GreavesItemController : CustomItemController
         if (!this.IsItemInInventory)
             return;
 
-        CharData charData = this.charData;
         if (charData == null)
             return;
 
@@ -288,7 +283,6 @@ public class AegisItemController : CustomItemController
         if (!this.IsItemInInventory || damageTaken <= 0f)
             return;
 
-        CharData charData = this.charData;
         if (charData == null)
             return;
 
@@ -355,7 +349,6 @@ public class FangItemController : CustomItemController
         if (!this.IsItemInInventory)
             return;
 
-        CharData charData = this.charData;
         if (charData == null)
             return;
 
@@ -422,7 +415,6 @@ public class RiftCoreItemController : CustomItemController
         if (!this.IsItemInInventory)
             return;
 
-        CharData charData = this.charData;
         if (charData == null)
             return;
 
@@ -504,7 +496,6 @@ public class StormTriadItemController : CustomItemController
         if (!this.IsItemInInventory)
             return;
 
-        CharData charData = this.charData;
         if (charData == null)
             return;
 
@@ -578,7 +569,6 @@ public class TideTriadItemController : CustomItemController
         if (!this.IsItemInInventory || damageTaken <= 0f)
             return;
 
-        CharData charData = this.charData;
         if (charData == null)
             return;
 
