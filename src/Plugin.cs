@@ -146,7 +146,7 @@ namespace RiftVariety
             // error and adds nothing.
             if (EventHandler.State != LoadingState.PreInit)
             {
-                Log.LogError($"Content has to be added during PreInit!");
+                Log.LogError("Content has to be added during PreInit!");
                 return;
             }
 
@@ -174,7 +174,7 @@ namespace RiftVariety
 
         private void AddChaosDifficulty()
         {
-            var diffAPI = GKAPI.Difficulties.DifficultiesAPI.Instance;
+            var diffAPI = DifficultiesAPI.Instance;
             var enemiesAPI = EnemiesAPI.Instance;
 
             var (gameDifficulty, difficulty) = diffAPI.AddDifficulty(
@@ -201,7 +201,7 @@ namespace RiftVariety
 
         private void AddRiftstormDifficulty()
         {
-            var diffAPI = GKAPI.Difficulties.DifficultiesAPI.Instance;
+            var diffAPI = DifficultiesAPI.Instance;
             var enemiesAPI = EnemiesAPI.Instance;
 
             var (gameDifficulty, difficulty) = diffAPI.AddDifficulty(
@@ -225,7 +225,7 @@ namespace RiftVariety
 
         private void AddSingularityDifficulty()
         {
-            var diffAPI = GKAPI.Difficulties.DifficultiesAPI.Instance;
+            var diffAPI = DifficultiesAPI.Instance;
             var enemiesAPI = EnemiesAPI.Instance;
 
             var (gameDifficulty, difficulty) = diffAPI.AddDifficulty(
@@ -249,7 +249,7 @@ namespace RiftVariety
 
         private void AddPackHuntDifficulty()
         {
-            var diffAPI = GKAPI.Difficulties.DifficultiesAPI.Instance;
+            var diffAPI = DifficultiesAPI.Instance;
             var enemiesAPI = EnemiesAPI.Instance;
 
             var (gameDifficulty, difficulty) = diffAPI.AddDifficulty(
