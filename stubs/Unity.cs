@@ -11,7 +11,7 @@ public record struct Vector2Int(int x, int y);
 
 public static class Mathf
 {
-    public static float Min(float a, float b) => a < b ? a : b;
+    public static float Min(float a, float b) => System.Math.Min(a, b);
 }
 
 public class MonoBehaviour
